@@ -1,0 +1,7 @@
+namespace ACL.Net
+{
+  public class HttpRequest
+  {
+    public string ContentText;
+  }
+}

@@ -1,0 +1,11 @@
+namespace ACL.Sys
+{
+  public enum Languages
+  {
+    None,
+    DeDE,
+    EnGB,
+    Nlnl,
+    FrFR
+  }
+}

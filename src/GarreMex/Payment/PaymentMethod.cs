@@ -1,0 +1,11 @@
+namespace GarreMex.Payment
+{
+  public enum PaymentMethod
+  {
+    None,
+    Card,
+    Paypal,
+    Giropay,
+    Sofort
+  }
+}

@@ -1,0 +1,11 @@
+namespace GarreMex.Payment
+{
+  public enum TransactionState
+  {
+    None,
+    Pending,
+    Prepared,
+    Completed,
+    Cancelled
+  }
+}
