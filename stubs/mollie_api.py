@@ -13,8 +13,8 @@ lock = threading.Lock()
 
 
 class Handler(BaseHTTPRequestHandler):
-    def answer(self, status, body=None, content_type="application/json", location=None):
-        data = (json.dumps(body) if content_type == "application/json" else body or "").encode()
+    def answer(self, status, body, content_type="application/json", location=None):
+        data = (body if isinstance(body, str) else json.dumps(body)).encode()
         self.send_response(status)
         self.send_header("Content-Type", content_type)
         self.send_header("Content-Length", str(len(data)))
@@ -31,12 +31,12 @@ class Handler(BaseHTTPRequestHandler):
         request = json.loads(self.rfile.read(int(self.headers.get("Content-Length", 0))) or "{}")
         amount = request.get("amount") or {}
         if not (amount.get("currency") and amount.get("value") and request.get("description") and request.get("redirectUrl")):
-            return self.answer(422, {"title": "Unprocessable Entity", "detail": "amount, description and redirectUrl are required"})
+            return self.answer(422, {"title": "amount, description and redirectUrl are required"})
         with lock:
             id = "tr_%d" % (len(payments) + 1)
-            payments[id] = payment = dict(request, id=id, status="open",
-                                          _links={"checkout": {"href": "http://localhost:%d/checkout/%s" % (PORT, id)}})
-        self.answer(201, payment)
+            payments[id] = dict(request, id=id, status="open",
+                                _links={"checkout": {"href": "http://localhost:%d/checkout/%s" % (PORT, id)}})
+        self.answer(201, payments[id])
 
     def do_GET(self):
         url = urllib.parse.urlsplit(self.path)
@@ -49,8 +49,7 @@ class Handler(BaseHTTPRequestHandler):
         query = dict(urllib.parse.parse_qsl(url.query))
         status = query.get("status")
         if status not in STATUSES:
-            links = "".join('<li><a href="?status=%s">%s</a></li>' % (s, s) for s in STATUSES)
-            return self.answer(200, "<h1>Pay %s</h1><ul>%s</ul>" % (id, links), "text/html")
+            return self.answer(200, "".join('<a href="?status=%s">%s</a><br>' % (s, s) for s in STATUSES), "text/html")
         payment["status"] = status
         if status == "paid":
             payment["paidAt"] = datetime.now(timezone.utc).isoformat()
@@ -61,8 +60,8 @@ class Handler(BaseHTTPRequestHandler):
             try:
                 urllib.request.urlopen(payment["webhookUrl"], urllib.parse.urlencode({"id": id}).encode()).close()
             except urllib.error.URLError as error:  # the buyer is sent back all the same
-                print("webhook %s failed: %s" % (payment["webhookUrl"], error), file=sys.stderr)
-        self.answer(302, location=payment["redirectUrl"], content_type="text/plain")
+                print("webhook failed:", error, file=sys.stderr)
+        self.answer(302, "", "text/plain", payment["redirectUrl"])
 
 
 ThreadingHTTPServer(("localhost", PORT), Handler).serve_forever()

@@ -1,4 +1,4 @@
-// Stands in for the Mollie client library: an amount as the payments API writes it.
+// Stands in for the Mollie client library.
 using System.Globalization;
 
 namespace Mollie.Api.Models
@@ -7,9 +7,7 @@ namespace Mollie.Api.Models
   {
     public string Currency { get; set; }
 
-    /// <summary>
-    /// The value with two decimals, as the API takes it.
-    /// </summary>
+    // With two decimals, as the API takes it.
     public string Value { get; set; }
 
     public Amount()

@@ -1,4 +1,4 @@
-// Stands in for the Mollie client library: only the members that the gateway calls.
+// Stands in for the Mollie client library.
 using System.Threading.Tasks;
 using Mollie.Api.Models.Payment.Request;
 using Mollie.Api.Models.Payment.Response;

@@ -1,5 +1,4 @@
-// Stands in for the Mollie client library: camelCase JSON over HTTP to the payments API at
-// MOLLIE_API_URL, else Mollie's own.
+// Stands in for the Mollie client library.
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;

@@ -1,4 +1,4 @@
-// Stands in for the Mollie client library: the body of a new payment.
+// Stands in for the Mollie client library.
 namespace Mollie.Api.Models.Payment.Request
 {
   public class PaymentRequest

@@ -1,4 +1,4 @@
-// Stands in for the Mollie client library: a payment as the payments API answers it.
+// Stands in for the Mollie client library.
 using System;
 using System.Text.Json.Serialization;
 

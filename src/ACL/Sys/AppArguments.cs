@@ -2,9 +2,7 @@ using System.Collections.Generic;
 
 namespace ACL.Sys
 {
-  /// <summary>
-  /// Command line arguments written name=value.
-  /// </summary>
+  // Command line arguments written name=value.
   public class AppArguments
   {
     private readonly Dictionary<string, string> values = new Dictionary<string, string>();

@@ -8,10 +8,7 @@ namespace ACL.Sys
   {
     private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
 
-    /// <summary>
-    /// Reads the JSON file named by the environment variable, else the one at path. A missing file
-    /// is written with a new T, so the user finds a config to fill in.
-    /// </summary>
+    // A missing file is written with a new T, so the user finds a config to fill in.
     public static T LoadOrCreate(string variable, string path)
     {
       path = Environment.GetEnvironmentVariable(variable) ?? path;

@@ -16,10 +16,7 @@ namespace GarreMex.Payment
   {
     private static readonly JsonSerializerOptions TraceOptions = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
 
-    /// <summary>
-    /// Serves a test harness for one gateway on the prefix listen until the process ends:
-    /// start, callback and return.
-    /// </summary>
+    // Serves start, callback and return for one gateway until the process ends.
     public static void TestListen(string listen, IGateway gateway)
     {
       listen = listen ?? "http://localhost:8080/";
