@@ -11,7 +11,7 @@ namespace GarreMex.Payment.Mollie
     private static Config _Default;
     internal static Config Default
     {
-      get { return Config._Default ?? (Config._Default = ACL.Sys.EtcHandler<Config>.LoadOrCreate("PAYMENT_MOLLIE_CONFIG", Tools.GetFullEtcPath("Mollie"))); }
+      get { return Config._Default ?? (Config._Default = EtcHandler<Config>.LoadOrCreate("PAYMENT_MOLLIE_CONFIG", Tools.GetFullEtcPath("Mollie"))); }
       set { Config._Default = value; }
     }
 

@@ -1,16 +1,16 @@
 using System;
 using System.Diagnostics;
 using ACL.Net;
+using ACL.Sys;
 using Mollie.Api.Client;
 using Mollie.Api.Client.Abstract;
 using Mollie.Api.Models;
 using Mollie.Api.Models.Payment.Request;
 using Mollie.Api.Models.Payment.Response;
-using GarreMex.Payment;
 
 namespace GarreMex.Payment.Mollie
 {
-  public class Gateway : GarreMex.Payment.IGateway
+  public class Gateway : IGateway
   {
     public string Currency = "EUR";
 
@@ -89,19 +89,19 @@ namespace GarreMex.Payment.Mollie
       return new TransactionDelegated();
     }
 
-    private static string GetLanguageString(ACL.Sys.Languages language)
+    private static string GetLanguageString(Languages language)
     {
       switch (language)
       {
-        case ACL.Sys.Languages.DeDE:
+        case Languages.DeDE:
           return "de_DE";
-        case ACL.Sys.Languages.EnGB:
+        case Languages.EnGB:
           // EnGB is sent as the en_US locale; unmapped languages send null and leave the locale
           // unset.
           return "en_US";
-        case ACL.Sys.Languages.Nlnl:
+        case Languages.Nlnl:
           return "nl_NL";
-        case ACL.Sys.Languages.FrFR:
+        case Languages.FrFR:
           return "fr_FR";
         default:
           return null;

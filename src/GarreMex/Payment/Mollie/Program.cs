@@ -24,7 +24,7 @@ namespace GarreMex.Payment.Mollie
         }
       }
 
-      PaymentEngine.TestListen(arguments["listen"], new GarreMex.Payment.Mollie.Gateway());
+      PaymentEngine.TestListen(arguments["listen"], new Gateway());
     }
   }
 }
