@@ -50,7 +50,7 @@ namespace GarreMex.Payment.Mollie
     public TransactionResult StartPayment(StartPaymentRequest request)
     {
       PaymentInfo pay = request.Info;
-      PaymentRequest paypal = new PaymentRequest()
+      PaymentRequest paymentRequest = new PaymentRequest()
       {
         Amount = new Amount(pay.Currency ?? this.Currency, pay.Amount),
         Locale = GetLanguageString(pay.Language),
@@ -66,22 +66,22 @@ namespace GarreMex.Payment.Mollie
       case PaymentMethod.None:
         break;
       case PaymentMethod.Card:
-        paypal.Method = "creditcard";
+        paymentRequest.Method = "creditcard";
         break;
       case PaymentMethod.Paypal:
-        paypal.Method = "paypal";
+        paymentRequest.Method = "paypal";
         break;
       case PaymentMethod.Giropay:
-        paypal.Method = "giropay";
+        paymentRequest.Method = "giropay";
         break;
       case PaymentMethod.Sofort:
-        paypal.Method = "sofort";
+        paymentRequest.Method = "sofort";
         break;
       default:
         throw new NotImplementedException();
       }
       // Blocks on the async call because StartPayment is synchronous.
-      var paymentResponse = this.PaymentClient.CreatePaymentAsync(paypal).Result;
+      var paymentResponse = this.PaymentClient.CreatePaymentAsync(paymentRequest).Result;
       string url = paymentResponse.Links.Checkout.Href;
 
       Trace.WriteLine("start mollie transaction for " + request.IdPayment + " with url " + url);
