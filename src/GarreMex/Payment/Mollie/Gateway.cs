@@ -30,12 +30,12 @@ namespace GarreMex.Payment.Mollie
     public string Name => "Mollie";
 
     public string ProviderCode => "mollie";
-  	
+
     public Action<TransactionInfo> OnTransaction
     {
       private get; set;
     }
-  	
+
     private IPaymentClient PaymentClient
     {
       get
@@ -44,7 +44,6 @@ namespace GarreMex.Payment.Mollie
       }
     }
 
-  	
     private string ApiKey => Config.Default.ApiKey;
 
     public TransactionResult StartPayment(StartPaymentRequest request)
@@ -112,7 +111,7 @@ namespace GarreMex.Payment.Mollie
     {
       var body = request.ContentText;
       Trace.WriteLine($"{this} => {body}");
-      
+
       // The callback body is form-encoded with a single field, e.g. "id=tr_x", so the id is the
       // text after the first '='.
       var parts = body.Split('=');
@@ -123,7 +122,7 @@ namespace GarreMex.Payment.Mollie
       // The state is fetched from the provider by id rather than read from the callback, so the
       // callback body carries only the id.
       var payment = this.PaymentClient.GetPaymentAsync(molliePaymentId).Result;
-      
+
       TransactionInfo info = new TransactionInfo()
       {
         ID = payment.Metadata,
@@ -134,14 +133,14 @@ namespace GarreMex.Payment.Mollie
           "paid" => TransactionState.Completed,
           "canceled" => TransactionState.Cancelled,
           "expired" => TransactionState.Cancelled,
-          "failed" => TransactionState.Cancelled,          
+          "failed" => TransactionState.Cancelled,
           "open" => TransactionState.Pending,
           "authorized" => TransactionState.Prepared,
           "pending" => TransactionState.Pending,
           _ => TransactionState.None,
         }
       };
-      
+
       if (payment is CreditCardPaymentResponse cc)
       {
         var cd = cc.Details;
@@ -156,7 +155,7 @@ namespace GarreMex.Payment.Mollie
           };
         }
       }
-      
+
       // Amount, currency and time are filled only for completed payments; if PaidAt is missing,
       // the current UTC time stands in.
       if (info.State == TransactionState.Completed)
@@ -165,13 +164,13 @@ namespace GarreMex.Payment.Mollie
         info.Currency = payment.Amount.Currency;
         info.Timestamp = payment.PaidAt?.ToUniversalTime() ?? DateTime.UtcNow;
       }
-      
+
       // OnTransaction must be set before callbacks arrive; its getter is private, so only this
       // class reads it.
       this.OnTransaction(info);
-      
+
       return new HttpResponse("ok");
     }
-  	#endregion
+    #endregion
   }
 }
