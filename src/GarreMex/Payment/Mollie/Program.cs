@@ -9,19 +9,17 @@ namespace GarreMex.Payment.Mollie
     {
       Trace.Listeners.Add(new ConsoleTraceListener());
       AppArguments arguments = new AppArguments(args);
-      
-      { // api key
-        // Given an ApiKey argument, an active in-memory config replaces the stored one for the
-        // test run.
-        var apiKey = arguments["ApiKey"];
-        if (apiKey != null)
+
+      // Given an ApiKey argument, an active in-memory config replaces the stored one for the
+      // test run.
+      var apiKey = arguments["ApiKey"];
+      if (apiKey != null)
+      {
+        Config.Default = new Config()
         {
-          Config.Default = new Config()
-          {
-            ApiKey = apiKey,
-            Active = true
-          };
-        }
+          ApiKey = apiKey,
+          Active = true
+        };
       }
 
       PaymentEngine.TestListen(arguments["listen"], new Gateway());
